@@ -189,6 +189,7 @@ namespace LANNOLIX.Coroutines {
                 // With runImmediately false the command is only returned. It is not tracked, so a
                 // later Run(command) is needed to start it.
                 if (runImmediately) {
+                    coroutineCommand.CommandRunner = (ICoroutineCommandRunner) scope;
                     // Indexer assignment replaces an earlier entry with the same Id, so a command
                     // run twice keeps only its latest Coroutine handle.
                     _coroutines[coroutineCommand.Id] = scope.StartCoroutine(RunCoroutine(coroutineCommand));

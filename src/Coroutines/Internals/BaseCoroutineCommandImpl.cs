@@ -33,17 +33,18 @@ namespace LANNOLIX.Coroutines.Internals {
         #endregion
 
         /// <summary>
-        /// A static counter per closed type. Each instance gets its Id once, in its constructor,
-        /// and keeps it across reuse, so the runner's dictionary keys stay stable.
+        /// One static counter for every command type, so no two commands share an Id. Each
+        /// instance gets its Id once, in its constructor, and keeps it across reuse, so the
+        /// runner's dictionary keys stay stable.
         /// </summary>
-        private static int _ids = 0;
+        internal static int _ids = 0;
 
         public int Id { get; protected set; }
 
         public bool isExecuting { get; private set; }
 
         public BaseCoroutineCommandImpl() {
-            Id = _ids++;
+            Id = BaseCoroutineCommandImpl._ids++;
         }
 
         protected void Init(YieldCommandDelegate value) {
@@ -154,14 +155,12 @@ namespace LANNOLIX.Coroutines.Internals {
 
         #endregion
 
-        private static int _ids = 0;
-
         public int Id { get; protected set; }
 
         public bool isExecuting { get; private set; }
 
         public BaseCoroutineCommandImpl() {
-            Id = _ids++;
+            Id = BaseCoroutineCommandImpl._ids++;
         }
 
         protected void Init(TArg1 arg1, YieldCommandDelegate<TArg1> value) {
@@ -257,14 +256,12 @@ namespace LANNOLIX.Coroutines.Internals {
 
         #endregion
 
-        private static int _ids = 0;
-
         public int Id { get; protected set; }
 
         public bool isExecuting { get; private set; }
 
         public BaseCoroutineCommandImpl() {
-            Id = _ids++;
+            Id = BaseCoroutineCommandImpl._ids++;
         }
 
         protected void Init(TArg1 arg1, TArg2 arg2, YieldCommandDelegate<TArg1, TArg2> value) {
@@ -359,14 +356,12 @@ namespace LANNOLIX.Coroutines.Internals {
 
         #endregion
 
-        private static int _ids = 0;
-
         public int Id { get; protected set; }
 
         public bool isExecuting { get; private set; }
 
         public BaseCoroutineCommandImpl() {
-            Id = _ids++;
+            Id = BaseCoroutineCommandImpl._ids++;
         }
 
         protected void Init(TArg1 arg1, TArg2 arg2, TArg3 arg3, YieldCommandDelegate<TArg1, TArg2, TArg3> value) {
@@ -461,14 +456,12 @@ namespace LANNOLIX.Coroutines.Internals {
 
         #endregion
 
-        private static int _ids = 0;
-
         public int Id { get; protected set; }
 
         public bool isExecuting { get; private set; }
 
         public BaseCoroutineCommandImpl() {
-            Id = _ids++;
+            Id = BaseCoroutineCommandImpl._ids++;
         }
 
         protected void Init(TArg1 arg1, TArg2 arg2, TArg3 arg3, TArg4 arg4, YieldCommandDelegate<TArg1, TArg2, TArg3, TArg4> value) {
