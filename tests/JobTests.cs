@@ -140,7 +140,7 @@ namespace LANNOLIX.Tests {
         }
 
         [Fact]
-        public void YieldUntilTrue_EndsOnTheFrameAfterTheConditionHolds_AlreadyTrueDoesNotWait() {
+        public void YieldUntilTrue_EndsOnTheFrameTheConditionHolds_AlreadyTrueDoesNotWait() {
             var start = _frame;
             Assert.Equal(3, EndsAfter(Runner.YieldUntilTrue(() => _frame - start >= 3, false)));
             Assert.Equal(0, EndsAfter(Runner.YieldUntilTrue(() => true, false)));
