@@ -65,11 +65,23 @@ namespace LANNOLIX.Tests {
             Application.isPlaying = true;
             Assert.True(inEditor.gameObject);
             Assert.Same(first, Runner);
-            Assert.Throws<NullReferenceException>(() => inEditor.YieldForFrame());
 
             Object.Destroy(first.gameObject);
             Assert.NotSame(first, Runner);
             Assert.True(((AnywhereCoroutine) Runner).gameObject);
+
+            // Read outside play mode, Instance still builds a runner that works and that destroy clears.
+            Object.Destroy(((AnywhereCoroutine) Runner).gameObject);
+            Application.isPlaying = false;
+            try {
+                var inEditMode = (AnywhereCoroutine) Runner;
+                Assert.Equal(1, EndsAfter(inEditMode.YieldForFrame(runImmediately: false)));
+                Object.Destroy(inEditMode.gameObject);
+                Assert.NotSame(inEditMode, Runner);
+            } finally {
+                Object.Destroy(((AnywhereCoroutine) Runner).gameObject);
+                Application.isPlaying = true;
+            }
         }
 
         [Fact]

@@ -10,15 +10,17 @@ namespace LANNOLIX.Coroutines {
     [ExecuteInEditMode]
     public class AnywhereCoroutine : CoroutineCommandRunner {
         /// <summary>
-        /// Creates the runner on first use, so callers never need one placed in a scene. The object
-        /// survives scene loads.
+        /// Creates the runner on first use, so callers never need one placed in a scene. In play mode
+        /// the object survives scene loads.
         /// </summary>
         public static ICoroutineCommandRunner Instance {
             get {
                 if (_instance == null) {
                     var obj = new GameObject("AnywhereCoroutine");
                     _instance = obj.AddComponent<AnywhereCoroutine>();
-                    DontDestroyOnLoad(obj);
+                    if (Application.isPlaying) {
+                        DontDestroyOnLoad(obj);
+                    }
                 }
 
                 return _instance;
@@ -26,8 +28,8 @@ namespace LANNOLIX.Coroutines {
         }
 
         protected override void Awake() {
-            // Outside play mode this does nothing, so edit-mode instances never claim the
-            // singleton and never build their runner.
+            // Outside play mode this only builds the runner, so edit-mode instances never claim the
+            // singleton.
             if (Application.isPlaying) {
                 // A second runner in play mode destroys itself, leaving only one persistent
                 // instance.
@@ -39,6 +41,8 @@ namespace LANNOLIX.Coroutines {
                 _instance = this;
                 base.Awake();
                 DontDestroyOnLoad(this.gameObject);
+            } else {
+                base.Awake();
             }
         }
 
@@ -48,12 +52,10 @@ namespace LANNOLIX.Coroutines {
         }
 
         protected virtual void OnDestroy() {
-            if (Application.isPlaying) {
-                // Clears the field only when this object is the singleton, so a destroyed
-                // duplicate cannot unset the real one.
-                if (_instance == this) {
-                    _instance = null;
-                }
+            // Clears the field only when this object is the singleton, so a destroyed
+            // duplicate cannot unset the real one.
+            if (_instance == this) {
+                _instance = null;
             }
         }
     }

@@ -18,9 +18,13 @@ namespace UnityEngine {
         }
 
         /// <summary>
-        /// No scene is ever loaded in the stand-in, so every object already survives.
+        /// No scene is ever loaded in the stand-in, so every object already survives. As in the
+        /// engine, the call is refused outside play mode.
         /// </summary>
         public static void DontDestroyOnLoad(Object target) {
+            if (!Application.isPlaying) {
+                throw new System.InvalidOperationException("DontDestroyOnLoad can only be used in play mode");
+            }
         }
 
         /// <summary>
