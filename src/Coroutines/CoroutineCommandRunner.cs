@@ -213,9 +213,7 @@ namespace LANNOLIX.Coroutines {
                 // Waits for the whole chain, including follow-ups, before removing the entry and
                 // recycling. A stopped coroutine never reaches these lines.
                 yield return coroutineCommand.ExecuteForYield();
-                if (_coroutines.TryGetValue(coroutineCommand.Id, out var coroutine)) {
-                    _coroutines.Remove(coroutineCommand.Id);
-                }
+                _coroutines.Remove(coroutineCommand.Id);
 
                 coroutineCommand.Recycle();
             }
