@@ -61,9 +61,7 @@ namespace LANNOLIX.Coroutines.Internals {
         /// </summary>
         public virtual IEnumerator ExecuteForYield() {
             isExecuting = true;
-            // isExecuting was set just above, so only the _action null check decides whether the
-            // action runs.
-            if (_action != null && isExecuting) {
+            if (_action != null) {
                 // The inner enumerator is yielded, so Unity runs it as a nested coroutine and
                 // resumes here when it finishes.
                 yield return _action();
@@ -178,7 +176,7 @@ namespace LANNOLIX.Coroutines.Internals {
         /// </summary>
         public virtual IEnumerator ExecuteForYield() {
             isExecuting = true;
-            if (_action != null && isExecuting) {
+            if (_action != null) {
                 yield return _action(Arg1);
             }
 
@@ -280,7 +278,7 @@ namespace LANNOLIX.Coroutines.Internals {
         /// </summary>
         public IEnumerator ExecuteForYield() {
             isExecuting = true;
-            if (_action != null && isExecuting) {
+            if (_action != null) {
                 yield return _action(Arg1, Arg2);
             }
 
@@ -377,7 +375,7 @@ namespace LANNOLIX.Coroutines.Internals {
 
         public IEnumerator ExecuteForYield() {
             isExecuting = true;
-            if (_action != null && isExecuting) {
+            if (_action != null) {
                 yield return _action(Arg1, Arg2, Arg3);
             }
 
@@ -478,7 +476,7 @@ namespace LANNOLIX.Coroutines.Internals {
 
         public IEnumerator ExecuteForYield() {
             isExecuting = true;
-            if (_action != null && isExecuting) {
+            if (_action != null) {
                 yield return _action(Arg1, Arg2, Arg3, Arg4);
             }
 
